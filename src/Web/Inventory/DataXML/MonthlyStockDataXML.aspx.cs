@@ -92,6 +92,9 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
                     break;
 
                 case "pageChange":
+                    DateTime dateFrom = new DateTime(Convert.ToInt32(Request.Params.Get("cYear")), Convert.ToInt32(Request.Params.Get("cMonth")), 1);
+                    GetMonthlyStockCountColumn();
+                    GetMonthlyStockData(dateFrom, dateFrom.AddMonths(1).AddDays(-1));
                     GenerateXMLData();
                     break;
                  
@@ -405,13 +408,13 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
             json.Append("}");
 
             Response.Clear();
-            Response.ContentType = "applicatin/json";
+            Response.ContentType = "application/json";
             Response.Write(json);
         }
         else
         {
             Response.Clear();
-            Response.ContentType = "applicatin/json";
+            Response.ContentType = "application/json";
             Response.Write("{\"update_status\":0}");
         }
     }
@@ -743,7 +746,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
                 JsonBuilder.Append("\"mid\":\"" + dtStockCountData.Rows[i]["MaterialID"].ToString() + "\",");
                 JsonBuilder.Append("\"munitlargeid\":\"" + dtStockCountData.Rows[i]["UnitLargeID"].ToString() + "\",");
                 JsonBuilder.Append("\"countunitid\":\"" + dtStockCountData.Rows[i]["UnitSmallID"].ToString() + "\",");
-                JsonBuilder.Append("\"documentStatus\":0,\"documentId\":0,");
+                JsonBuilder.Append("\"documentStatus\":0,\"documentId\":0");
                 JsonBuilder.Append("}");
 
                 if (i < dtStockCountData.Rows.Count - 1)
