@@ -2,6 +2,7 @@
 # Builds and serves the monthly stock count page on Mono's ASP.NET (fastcgi-mono-server4) behind nginx, with MariaDB.
 #   ./run.sh start   serves http://127.0.0.1:8080/ until stopped (Ctrl-C)
 #   ./run.sh test    the same on a freshly made database loaded with tests/data.sql, runs the tests, stops
+# Both stop MariaDB at the end when they started it.
 set -euo pipefail
 cd "$(dirname "$0")"
 web=$(pwd)/src/Web
@@ -18,7 +19,10 @@ install() {
 }
 
 database() {
-    mysqladmin -u root status >/dev/null 2>&1 || service mariadb start
+    if ! mysqladmin -u root status >/dev/null 2>&1; then
+        service mariadb start
+        started_mariadb=1
+    fi
     if [ "${1:-}" = fresh ]; then
         mysql -u root -e "DROP DATABASE IF EXISTS pos"
     fi
@@ -57,7 +61,7 @@ CONF
     mono=$!
     nginx -c "$run/nginx.conf" -g "daemon off;" &
     nginx=$!
-    trap 'kill $mono $nginx 2>/dev/null; wait; rm -rf "$run"' EXIT
+    trap 'kill $mono $nginx 2>/dev/null; wait; rm -rf "$run"; [ -z "${started_mariadb:-}" ] || service mariadb stop' EXIT
     for i in $(seq 120); do
         curl -sf "http://127.0.0.1:8080/Inventory/DataXML/MonthlyStockDataXML.aspx?langId=1" >/dev/null && return
         sleep 1
