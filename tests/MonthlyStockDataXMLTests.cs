@@ -6,7 +6,7 @@ using Xunit;
 
 /// <summary>
 /// Calls the page served by ./run.sh test as the stock count screen does and reads its JSON.
-/// Each test has its own shop of tests/data.sql, whose January 2026 leaves Coffee 2.50 boxes and Milk 1.50 packs.
+/// Each test has its own shops of tests/data.sql, whose January 2026 leaves Coffee 2.50 boxes and Milk 1.50 packs.
 /// </summary>
 public class MonthlyStockDataXMLTests
 {
@@ -126,6 +126,7 @@ public class MonthlyStockDataXMLTests
         Call("action=autoTransfer&invId=9&documentId=0");
         Assert.Equal("-2", Text(Call("action=approve&invId=9&documentId=0"), "approve"));
         Assert.Equal("-2", Text(Call("action=autoTransfer&invId=9&documentId=0"), "approve"));
+        Assert.Equal("0", Text(Call("action=autoTransfer&invId=12&documentId=0"), "save"));
     }
 
     [Fact]

@@ -97,13 +97,18 @@ namespace InventoryStockCount
         }
 
         /// <summary>
-        /// Writes the materials into the month's pending count, adding the count when there is none.
+        /// Writes the materials into the month's pending count, adding the count when there is none
+        /// and the month's count is not approved yet.
         /// </summary>
         public bool SaveCountData(CDBUtil dbUtil, MySqlConnection conn, int staffId, List<Material> materialList)
         {
             try
             {
-                CheckMonthlyDocIsApprove(dbUtil, conn);
+                if (CheckMonthlyDocIsApprove(dbUtil, conn) && DocumentId == 0)
+                {
+                    RefResultText = "The stock count of shop " + ShopId + " in " + documentDate.Month + "/" + documentDate.Year + " is already approved";
+                    return false;
+                }
                 if (DocumentId == 0)
                 {
                     MySqlCommand cmd = new MySqlCommand("INSERT INTO Document (ShopID, DocumentTypeID, DocumentYear, DocumentMonth, DocumentDate," +
