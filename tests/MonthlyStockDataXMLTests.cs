@@ -46,6 +46,7 @@ public class MonthlyStockDataXMLTests
     [Fact]
     public void LoadMakesTheMonthsCountOnce()
     {
+        Assert.Equal("0", Text(Call("action=load&invId=1&remark=" + new string('x', 501)), "save"));
         JsonElement count = Call("action=load&invId=1");
         Assert.Equal("2.50", Row(count, 0, "summary"));
         Assert.Equal("", Row(count, 0, "mcountamount"));
@@ -115,7 +116,12 @@ public class MonthlyStockDataXMLTests
     [Fact]
     public void AutoTransferCountsEveryMaterialAtTheSystemsAmount()
     {
-        Assert.Equal("1", Text(Call("action=autoTransfer&invId=5&documentId=0"), "approve"));
+        Assert.Equal("0", Text(Call("action=autoTransfer&invId=5&documentId=0&remark=" + new string('x', 501)), "save"));
+        string remark = "box \"B\" \\ 2";
+        Assert.Equal("1", Text(Call("action=autoTransfer&invId=5&documentId=0&remark=" + Uri.EscapeDataString(remark)), "approve"));
+        JsonElement history = Call("action=history&invId=5&dateFrom=1&monthFrom=1&yearFrom=2026&dateTo=31&monthTo=1&yearTo=2026");
+        Assert.Equal(remark, Row(history, 0, "remark"));
+        Assert.Equal(remark, Text(Call("action=historyDetail&invId=5&documentStatus=2&documentId=" + Row(history, 0, "documentId")), "remark"));
         Assert.Equal("2.50", Row(Call("action=load&invId=5&cMonth=2"), 0, "summary"));
         Assert.Empty(Call("action=autoTransfer&invId=99&documentId=0").EnumerateObject());
     }

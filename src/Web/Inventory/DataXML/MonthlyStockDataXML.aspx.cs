@@ -291,7 +291,10 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
                 DocDetail docDetail = new DocDetail();
                 docDetail.clearDocDetail(conn, documentId, invId);
 
-                SaveStockCountMaterial();
+                if (!SaveStockCountMaterial())
+                {
+                    return;
+                }
 
                 Document doc = new Document();
                 doc.DocumentData(conn, DOCUMENTID, invId);
@@ -422,7 +425,8 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
     /// <summary>
     /// SaveStockCountMaterial function to save stock count data who implementing an auto transfer document
     /// </summary>
-    protected void SaveStockCountMaterial()
+    /// <returns>False when the data could not be saved; the error is then answered</returns>
+    protected bool SaveStockCountMaterial()
     {
         string autoCount = "0";
         try
@@ -473,6 +477,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
             Response.ContentType = "application/json";
             Response.Write("{\"save\":\"0\", \"mesg\":\"Error! ไม่สามารถทำการบันทึกข้อมูลได้\", \"logPath\":\"../../LogFiles/MonthlyStockDataXML.txt\"}");
         }
+        return returnValue;
     }
 
     /// <summary>
@@ -557,8 +562,10 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
                         if (dtStockCountData.Rows.Count > 0)
                         {
 
-                            SaveStockCountMaterial();
-                            LoadData();
+                            if (SaveStockCountMaterial())
+                            {
+                                LoadData();
+                            }
                         }
                         else
                         {
@@ -837,7 +844,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
         {
             remark = "";
         }
-        jsonBuilder.Append("\"remark\":\"" + remark.Replace("'", string.Empty).Replace("\t", string.Empty).Replace("\n", string.Empty).Trim() + "\", \"found\":true,\"documentStatus\":" + documentStatus + ",\"documentId\":" + documentId);
+        jsonBuilder.Append("\"remark\":\"" + HttpUtility.JavaScriptStringEncode(remark.Replace("'", string.Empty).Replace("\t", string.Empty).Replace("\n", string.Empty).Trim()) + "\", \"found\":true,\"documentStatus\":" + documentStatus + ",\"documentId\":" + documentId);
         jsonBuilder.Append("}");
 
         Response.Clear();
@@ -945,7 +952,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
                 jsonBuilder.Append("\"inv\":\"" + stockCountHistoryList[i].ShopId.ToString() + "\",");
                 jsonBuilder.Append("\"documentStatus\":\"" + mstatus + "\",");
                 jsonBuilder.Append("\"stock_date_hide\":\"" + stockCountHistoryList[i].DocumentDate.ToShortDateString() + "\",");
-                jsonBuilder.Append("\"remark\":\"" + stockCountHistoryList[i].Remark.Replace("'", string.Empty).Replace("\t", string.Empty).Replace("\n", string.Empty).Trim() + "\"");                
+                jsonBuilder.Append("\"remark\":\"" + HttpUtility.JavaScriptStringEncode(stockCountHistoryList[i].Remark.Replace("'", string.Empty).Replace("\t", string.Empty).Replace("\n", string.Empty).Trim()) + "\"");                
                 jsonBuilder.Append("}");
 
                 if (i < stockCountHistoryList.Count - 1)
