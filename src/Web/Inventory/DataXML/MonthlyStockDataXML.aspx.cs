@@ -52,10 +52,10 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
                 posUtil.FormatParam(ref formatClass, langId, conn);
                 culture = new CultureInfo(formatClass.CultureString);
             }
-            catch (Exception ex_)
+            catch (Exception ex)
             {
                 LoggingErrorMessage.LoggingErrorMessage.WriteErrorLog(Server.MapPath("../../LogFiles") + Path.DirectorySeparatorChar, "StockCountMonthly",
-                                                  "PageLoad", ex_.ToString());
+                                                  "PageLoad", ex.ToString());
             }
 
             switch (action)
@@ -177,12 +177,12 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
     protected void GetCountDate()
     {
         int invId = Convert.ToInt32(Request.Params.Get("invId"));
-        StockCountMonthly smDaily = new StockCountMonthly(invId, DateTime.Now);
-        smDaily.ShopId = invId;
+        StockCountMonthly stockCountMonthly = new StockCountMonthly(invId, DateTime.Now);
+        stockCountMonthly.ShopId = invId;
         DateTime refLastCountDate = DateTime.Now;
         DateTime refLastTransferCountDate = DateTime.Now;
-        smDaily.GetLastCountDate(dbUtil, conn, invId, ref refLastCountDate);
-        bool returnValue = smDaily.CheckTransferDocument(dbUtil, conn, invId, ref refLastTransferCountDate);
+        stockCountMonthly.GetLastCountDate(dbUtil, conn, invId, ref refLastCountDate);
+        bool returnValue = stockCountMonthly.CheckTransferDocument(dbUtil, conn, invId, ref refLastTransferCountDate);
 
         StringBuilder jsonBuilder = new StringBuilder();
         if (returnValue)
@@ -337,10 +337,10 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
             RecalculateStockCount(invId, documentId, StaffId);
             StockCountMonthlyFixChkEnddayBeforeApprove objFix = new StockCountMonthlyFixChkEnddayBeforeApprove(conn, invId, 7);
             DateTime refLastCountDate = DateTime.Now;
-            StockCountMonthly smDaily = new StockCountMonthly(invId, DateTime.Now);
-            smDaily.ShopId = invId;
-            smDaily.DocumentStatus = 1;
-            smDaily.GetLastCountDate(dbUtil, conn, invId, ref refLastCountDate);
+            StockCountMonthly stockCountMonthly = new StockCountMonthly(invId, DateTime.Now);
+            stockCountMonthly.ShopId = invId;
+            stockCountMonthly.DocumentStatus = 1;
+            stockCountMonthly.GetLastCountDate(dbUtil, conn, invId, ref refLastCountDate);
 
             StringBuilder jsonBuilder = new StringBuilder("{");
             Document doc = new Document();
@@ -591,11 +591,11 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
         else
         {
             JavaScriptSerializer js = new JavaScriptSerializer();
-            string strJsoon = js.Serialize(docList);
+            string strJson = js.Serialize(docList);
 
             Response.Clear();
             Response.ContentType = "application/json";
-            Response.Write(strJsoon);
+            Response.Write(strJson);
         }
     }
 
@@ -605,11 +605,11 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
         int StaffId = int.Parse(Request.Params.Get("StaffID"));
         int documentId = int.Parse(Request.Params.Get("documentId"));
 
-        CancelDocument cancelDocumtent = new CancelDocument(documentId, invId,7, StaffId);
+        CancelDocument cancelDocument = new CancelDocument(documentId, invId,7, StaffId);
 
         StringBuilder jsonBuilder = new StringBuilder();
         jsonBuilder.Append("{");
-        if (cancelDocumtent.CancelStockCountDocument(dbUtil, conn))
+        if (cancelDocument.CancelStockCountDocument(dbUtil, conn))
         {
             jsonBuilder.Append("\"cancel\":\"1\", \"msg\":\"ยกเลิกการนับสต๊อกเรียบร้อย...\"");
         }
@@ -673,12 +673,12 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
         int cMonth = Convert.ToInt32(Request.Params.Get("cMonth"));
         DateTime dateTo = new DateTime(cYear, cMonth, DateTime.DaysInMonth(cYear, cMonth));
         Application.Lock();
-        DataTable dtt = new DataTable();
+        DataTable dtDetail = new DataTable();
         InvClass inv = new InvClass();
-        if (inv.MonthlyStock(ref msg, ref dtt, 1, invId, dateTo.Month, dateTo.Year, true, "", invId, StaffId, remark, conn))
+        if (inv.MonthlyStock(ref msg, ref dtDetail, 1, invId, dateTo.Month, dateTo.Year, true, "", invId, StaffId, remark, conn))
         {
-            StockCountMonthly objFixChk = new StockCountMonthly(invId);
-            objFixChk.UpdateApproveByStockDocument(conn, cYear, cMonth, StaffId);
+            StockCountMonthly stockCountMonthly = new StockCountMonthly(invId);
+            stockCountMonthly.UpdateApproveByStockDocument(conn, cYear, cMonth, StaffId);
             Application.UnLock();
             return true;
         }
