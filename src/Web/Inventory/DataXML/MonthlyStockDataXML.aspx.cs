@@ -133,9 +133,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
         InventoryStockCount.Material material = new InventoryStockCount.Material();
         material.DocumentTypeID = 7;
         material.DocumentTypeIdStr = "22,23";
-        List<InventoryStockCount.Material> materialList = new List<InventoryStockCount.Material>();
-
-        materialList = material.MaterialMonthlyList(dbUtil, conn, invId, documentId);
+        List<InventoryStockCount.Material> materialList = material.MaterialMonthlyList(dbUtil, conn, invId, documentId);
         GetMonthlyStockCountColumn();
         GetMonthlyStockData(dateFrom, dateTo);
 
@@ -394,7 +392,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
         if (POSInventoryPOROModule.POSInventoryPOROModule.StockCount_AddDocDetail(dbUtil, conn, documentId, invId, materialId, summaryAmount, countAmount, unitLargeId, true, ref msg))
         {
             string diffAmount = (0).ToString(formatClass.MaterialQtyFormat, culture);
-            decimal diffNum = Convert.ToDecimal(countAmount) - Convert.ToDecimal(summaryAmount);
+            decimal diffNum = countAmount - summaryAmount;
             if (diffNum < 0)
             {
                 diffAmount = "<span>" + diffNum.ToString(formatClass.MaterialQtyFormat, culture) + "</span>";
@@ -466,7 +464,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
         DateTime dateTo = new DateTime(cYear, cMonth, DateTime.DaysInMonth(cYear, cMonth));
         StockCountMonthly stockCountMonthly = new StockCountMonthly(invId, dateTo);
         stockCountMonthly.Remark = remark;
-        bool returnValue = stockCountMonthly.SaveCountData(dbUtil, conn, Convert.ToInt32(StaffId), materialList);
+        bool returnValue = stockCountMonthly.SaveCountData(dbUtil, conn, StaffId, materialList);
         DOCUMENTID = stockCountMonthly.DocumentId;
         if (!returnValue)
         {
@@ -550,8 +548,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
                         {
                             RecalculateStockCount(invId, stockCountMonthly.DocumentId, StaffId);
                         }
-                        List<InventoryStockCount.Material> materialList = new List<InventoryStockCount.Material>();
-                        materialList = material.MaterialMonthlyList(dbUtil, conn, invId, stockCountMonthly.DocumentId);
+                        List<InventoryStockCount.Material> materialList = material.MaterialMonthlyList(dbUtil, conn, invId, stockCountMonthly.DocumentId);
                         GenerateXMLData(materialList, material.Remark, stockCountMonthly.DocumentId, stockCountMonthly.DocumentStatus);
                     }
                     else
@@ -733,7 +730,7 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
                 decimal unitSmallAmount = Convert.ToDecimal(dtStockCountData.Rows[i]["Summary"]);
 
                 calResult = StockCardModule.ConvertMaterialAmountInStockCountToStockCountUnit(dtStockCountData, i, "Summary");      
-                mcountamount = (calResult).ToString(formatClass.MaterialQtyFormat, culture);
+                mcountamount = calResult.ToString(formatClass.MaterialQtyFormat, culture);
 
                 string mdiffdisplay = "";
 
@@ -815,15 +812,15 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
 
                 jsonBuilder.Append("{");
                 jsonBuilder.Append("\"id\":" + (i + 1) + ",");
-                jsonBuilder.Append("\"mcode\": \""+ materialList[i].MaterialCode.ToString().Replace("\"", string.Empty).Replace("'", string.Empty).Replace("\t",string.Empty).Trim() +"\",");
-                jsonBuilder.Append("\"mname\":\"" + materialList[i].MaterialName.ToString().Replace("\"", string.Empty).Replace("'", string.Empty).Replace("\t", string.Empty).Trim() + "\",");
+                jsonBuilder.Append("\"mcode\": \""+ materialList[i].MaterialCode.Replace("\"", string.Empty).Replace("'", string.Empty).Replace("\t",string.Empty).Trim() +"\",");
+                jsonBuilder.Append("\"mname\":\"" + materialList[i].MaterialName.Replace("\"", string.Empty).Replace("'", string.Empty).Replace("\t", string.Empty).Trim() + "\",");
                 jsonBuilder.Append("\"summary\":\"" + materialList[i].ProductDiscountAmount.ToString(formatClass.MaterialQtyFormat, culture) + "\",");
                 jsonBuilder.Append("\"unitSmallAmount\":\"" + materialList[i].UnitSmallAmount.ToString(formatClass.MaterialQtyFormat, culture) + "\",");
                 jsonBuilder.Append("\"mcountremain\":\"" + materialList[i].ProductDiscountAmount.ToString(formatClass.MaterialQtyFormat, culture) + "\",");
                 jsonBuilder.Append("\"mcountamount\":\"" + mcountamount + "\",");
                 jsonBuilder.Append("\"mdiffdisplay\":\"" + diffamt + "\",");
                 jsonBuilder.Append("\"mdiff\":\"" + materialList[i].DiffAmount.ToString(formatClass.MaterialQtyFormat, culture) + "\",");
-                jsonBuilder.Append("\"munit\":\"" + materialList[i].MaterialUnitName.ToString() + "\",");
+                jsonBuilder.Append("\"munit\":\"" + materialList[i].MaterialUnitName + "\",");
                 jsonBuilder.Append("\"mcostperunit\":\"" + "" + "\",");
                 jsonBuilder.Append("\"mtotalcost\":\"" + "" + "\",");
                 jsonBuilder.Append("\"mid\":\"" + materialList[i].MaterialId.ToString() + "\",");
@@ -938,13 +935,12 @@ public partial class Inventory_DataXML_MonthlyStockDataXML : System.Web.UI.Page
                     approveDate = "-";
                 }
 
-                string updateDate = approveDate;
                 Staffs staff = getApproveStaff(stockCountHistoryList[i].DocumentId, stockCountHistoryList[i].ShopId);
 
                 jsonBuilder.Append("{");
                 jsonBuilder.Append("\"id\" : \"" + (i + 1).ToString() + "\",");
                 jsonBuilder.Append("\"countdate\": \"" + stockCountHistoryList[i].DocumentDate.ToString(formatClass.FullDateFormat, culture) + "\",");
-                jsonBuilder.Append("\"updateDate\": \"" + updateDate + "\",");
+                jsonBuilder.Append("\"updateDate\": \"" + approveDate + "\",");
                 jsonBuilder.Append("\"staffname\":\"" + stockCountHistoryList[i].StaffCode + " " + stockCountHistoryList[i].StaffFirstName + " " + stockCountHistoryList[i].StaffLastName + "\",");
                 jsonBuilder.Append("\"approveStaffName\":\"" + staff.StaffCode + " " + staff.StaffFirstName + " " + staff.StaffLastName + "\",");
                 jsonBuilder.Append("\"status\":\"" + mstatus + "\",");
